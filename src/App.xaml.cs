@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace JalbeNex
+{
+    public partial class App : Application
+    {
+    }
+}
