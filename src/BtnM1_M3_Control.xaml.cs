@@ -1,4 +1,3 @@
-using IxlatoScripter.lib;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
