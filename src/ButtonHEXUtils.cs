@@ -373,13 +373,13 @@ namespace JalbeNex
                 }
 
                 // Button ids 1..5 land at bytes 3..7. SelectedSirenTone indexes an 11-entry table,
-                // and index 10 gives 0x00 in every table.
+                // and index 10 gives 0x00 in every table. A cleared tone (-1) sends 0x00 as well.
                 int ixlatoHexIndex = btnId + 2;
                 // 调用通用方法获取对应数组
                 byte[] selectedCommandArray = getOriginalCommandArray(btnData.SelectedButtonType, btnData.SelectedAudioOutput);
 
                 // 直接根据选项下标取值
-                IXLATO_HEX[ixlatoHexIndex] = selectedCommandArray[btnData.SelectedSirenTone];                
+                IXLATO_HEX[ixlatoHexIndex] = btnData.SelectedSirenTone == -1 ? IXLATO_NOT_CHECKED : selectedCommandArray[btnData.SelectedSirenTone];
             }
         }
 
@@ -615,8 +615,8 @@ namespace JalbeNex
                 if (inputName.Equals("Horn Ring") && state.SelectedSirenIndex != -1)
                 {
                     // Horn Ring writes only byte 216. With index -1 it falls through to the block
-                    // path, fails the size check at 216 and writes nothing, so byte 216 keeps its
-                    // earlier value.
+                    // path, fails the size check at 216 and writes nothing, so byte 216 keeps the
+                    // 0x00 that createSendData's reset put there.
                     byte[] selectedCommandArray = getOriginalCommandArray(state.SelectedButtonType, state.SelectedAudioOutput);
                     IXLATO_HEX[216] = selectedCommandArray[state.SelectedSirenIndex];
                     continue; // 直接跳过Horn Ring的所有后续逻辑，进入下一个循环
@@ -736,12 +736,14 @@ namespace JalbeNex
         }
 
         /// <summary>
-        /// Setter order does not matter because their byte ranges do not overlap. There is no
-        /// reset, so skipped bytes keep older values, and the same shared array is returned on
-        /// every call. On failure a message box is shown and the buffer is still returned.
+        /// Setter order does not matter because their byte ranges do not overlap. Each frame
+        /// starts from a reset, so bytes a setter passes over are 0x00, and the same shared array
+        /// is returned on every call. On failure a message box is shown and the buffer is still
+        /// returned.
         /// </summary>
         public static byte[] createSendData(AllControlsLatestData allData)
         {
+            ResetIXLATOHex();
             SetBtn1_5HEX(allData.Btn1_5LatestData);
             SetBtn6_15HEX(allData.Btn6_15LatestData);
             SetBtnM1_M3HEX(allData.BtnM1_M3LatestData);

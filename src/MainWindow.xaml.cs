@@ -287,6 +287,11 @@ namespace JalbeNex
            
             SetSelectedTabStyle(newTabTag);
 
+            // 跳转前：保存Btn6-15控件当前状态（包括按钮类型）
+            if (MainContentControl.Content is Btn6_15_Control currentBtn615Ctrl && !string.IsNullOrEmpty(CurrentSelectedBtn))
+            {
+                SaveCurrentControlStateToBtn(CurrentSelectedBtn, currentBtn615Ctrl);
+            }
             // 跳转前：保存M1-M3控件当前状态
             if (MainContentControl.Content is BtnM1_M3_Control currentM1M3Ctrl && !string.IsNullOrEmpty(CurrentSelectedBtn))
             {
@@ -525,6 +530,8 @@ namespace JalbeNex
             // The M1-M3 seconds are held in MyTimerSeconds, not TimerSeconds.
             if (control is BtnM1_M3_Control btnM1M3Ctrl)
             {
+                // Set Button 1-15 changes go to the selected M1-M3 button's SetButtonStates.
+                btnM1M3Ctrl.ButtonCheckChanged += (item) => HandleCheckChanged(prefix, "SetButton", item);
                 // 绑定M1-M3的时长变化事件
                 btnM1M3Ctrl.TimerMinutesChanged += (minutes) => {
                     if (!string.IsNullOrEmpty(CurrentSelectedBtn) && _btnM1_M3AllStates.TryGetValue(CurrentSelectedBtn, out var currentState))
@@ -1712,6 +1719,10 @@ namespace JalbeNex
             else
             {
                 MessageBox.Show("Complete Fail！");
+                // A failed send shows only the failure, and the status text comes back.
+                progBar.Visibility = Visibility.Hidden;
+                deviceStatusText.Visibility = Visibility.Visible;
+                return;
             }
 
             // 1. 创建3秒的进度条动画（从0到100）

@@ -34,6 +34,22 @@ namespace JalbeNex.Tests
         }
 
         [Fact]
+        public void AClearedButtonToneSendsZeroWhereATonePreviouslyStood()
+        {
+            ButtonHEXUtils.ResetIXLATOHex();
+            var btn3 = new Btn1_5Data { BtnId = 3, SelectedSirenTone = 4 };
+            var list = new ObservableCollection<Btn1_5Data> { btn3 };
+            ButtonHEXUtils.SetBtn1_5HEX(list);
+            Assert.Equal(0x04, ButtonHEXUtils.IXLATO_HEX[5]);
+
+            btn3.SelectedSirenTone = -1; // a double-click on the tone list
+            ButtonHEXUtils.ResetIXLATOHex();
+            ButtonHEXUtils.SetBtn1_5HEX(list);
+
+            Assert.Equal(0x00, ButtonHEXUtils.IXLATO_HEX[5]);
+        }
+
+        [Fact]
         public void ButtonM2FillsItsBlockWithLinkedLightsTypeAndTimer()
         {
             ButtonHEXUtils.ResetIXLATOHex();
