@@ -1692,8 +1692,6 @@ namespace JalbeNex
             _lastSendDataTime = DateTime.Now; // 更新上次执行时间
 
            
-            progBar.Visibility = Visibility.Visible;
-            deviceStatusText.Visibility = Visibility.Hidden;
 
            
             // 第一步：强制同步当前控件的最新数据到全局（必做！）
@@ -1719,11 +1717,12 @@ namespace JalbeNex
             else
             {
                 MessageBox.Show("Complete Fail！");
-                // A failed send shows only the failure, and the status text comes back.
-                progBar.Visibility = Visibility.Hidden;
-                deviceStatusText.Visibility = Visibility.Visible;
+                // A failed send shows only the failure: the progress bar starts after a good send.
                 return;
             }
+
+            progBar.Visibility = Visibility.Visible;
+            deviceStatusText.Visibility = Visibility.Hidden;
 
             // 1. 创建3秒的进度条动画（从0到100）
             DoubleAnimation progressAnimation = new DoubleAnimation
