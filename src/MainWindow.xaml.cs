@@ -138,6 +138,12 @@ namespace JalbeNex
             // Matches the XAML, where TabBtn1 starts with the red border and the Btn1-5 page is
             // shown first.
             _currentTitleTag = "1"; // 默认选中Tag=1的目录
+
+            // A project opened from Explorer arrives as the first argument ("%1"). It is loaded
+            // once the window is shown, because the success dialog needs a shown Owner.
+            string[] args = Environment.GetCommandLineArgs();
+            if (args.Length > 1)
+                ContentRendered += (s, e) => LoadIXLATOProject(args[1]);
          
 
           
@@ -1872,7 +1878,7 @@ namespace JalbeNex
                 try
                 {
                     // 获取执行文件路径（兼容调试/发布模式，避免获取到宿主进程）
-                    string appPath = Assembly.GetExecutingAssembly().Location;
+                    string appPath = Environment.ProcessPath;
 
                     // 过滤VS调试器的vshost.exe，强制指向主程序
                     if (appPath.Contains(".vshost.exe", StringComparison.OrdinalIgnoreCase))
@@ -1983,41 +1989,47 @@ namespace JalbeNex
             };
 
             if (openDialog.ShowDialog() == true)
+                LoadIXLATOProject(openDialog.FileName);
+        }
+
+        /// <summary>
+        /// 加载.ixlato到所有页面
+        /// </summary>
+        private void LoadIXLATOProject(string filePath)
+        {
+            var projectData = IXLATOFileHelper.LoadIXLATOFile(filePath);
+            if (projectData == null) return;
+
+            Btn1_5DataList.Clear();
+            foreach (var item in projectData.Btn1_5DataList) Btn1_5DataList.Add(item);
+            // Only the button names present in the file get a state. A missing name fails
+            // every TryGetValue below and counts as an empty button.
+            _btn6_15AllStates.Clear();
+            foreach (var item in projectData.Btn6_15States)
+                _btn6_15AllStates[item.Key] = item.Value;
+            _btnM1_M3AllStates.Clear();
+            foreach (var item in projectData.BtnM1_M3States)
+                _btnM1_M3AllStates[item.Key] = item.Value;
+            // The loaded object replaces the global input state outright. Nothing from the
+            // previous project's inputs is kept.
+            _input1_8GlobalState = projectData.Input1_8State;
+            _allBtn615OccupiedOptions.Clear();
+            // Rebuilt from the loaded states alone. The shown page does not feed this, because
+            // the cache was emptied first.
+            RebuildBtn615OccupiedOptionsCache();
+            RefreshCurrentControlData();
+            // Runs after the state dictionaries are replaced. Disabled groups then turn green
+            // for buttons that now hold data, and the selection is cleared.
+            UpdateButtonStatesByTag(_currentTitleTag);
+            RefreshAllBtn615TextBlocks();
+            RefreshM1M3DisabledOptions();
+
+            var logoImage = new BitmapImage(new Uri("pack://application:,,,/Assest/successLogo.png"));
+            var dialog = new SuccessDialog("", "Loaded Successfully", logoImage)
             {
-                var projectData = IXLATOFileHelper.LoadIXLATOFile(openDialog.FileName);
-                if (projectData == null) return;
-
-                Btn1_5DataList.Clear();
-                foreach (var item in projectData.Btn1_5DataList) Btn1_5DataList.Add(item);
-                // Only the button names present in the file get a state. A missing name fails
-                // every TryGetValue below and counts as an empty button.
-                _btn6_15AllStates.Clear();
-                foreach (var item in projectData.Btn6_15States)
-                    _btn6_15AllStates[item.Key] = item.Value;
-                _btnM1_M3AllStates.Clear();
-                foreach (var item in projectData.BtnM1_M3States)
-                    _btnM1_M3AllStates[item.Key] = item.Value;
-                // The loaded object replaces the global input state outright. Nothing from the
-                // previous project's inputs is kept.
-                _input1_8GlobalState = projectData.Input1_8State;
-                _allBtn615OccupiedOptions.Clear();
-                // Rebuilt from the loaded states alone. The shown page does not feed this, because
-                // the cache was emptied first.
-                RebuildBtn615OccupiedOptionsCache();
-                RefreshCurrentControlData();
-                // Runs after the state dictionaries are replaced. Disabled groups then turn green
-                // for buttons that now hold data, and the selection is cleared.
-                UpdateButtonStatesByTag(_currentTitleTag);
-                RefreshAllBtn615TextBlocks();
-                RefreshM1M3DisabledOptions();
-
-                var logoImage = new BitmapImage(new Uri("pack://application:,,,/Assest/successLogo.png"));
-                var dialog = new SuccessDialog("", "Loaded Successfully", logoImage)
-                {
-                    Owner = this
-                };
-                dialog.ShowDialog();
-            }
+                Owner = this
+            };
+            dialog.ShowDialog();
         }
 
 
