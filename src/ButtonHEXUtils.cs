@@ -98,7 +98,7 @@ namespace JalbeNex
                     }
                     // The 6 mini states map one-to-one onto MINI_HEX, e.g. states 0 and 2 on give
                     // 0x01+0x04=0x05.
-                    return CalculateHexSum(miniStates, 0, state.MiniStates.Length, MINI_HEX);
+                    return CalculateHexSum(miniStates, 0, miniStates.Length, MINI_HEX);
                 }
             },
             { 5, state =>
@@ -109,7 +109,7 @@ namespace JalbeNex
                     {
                         visorStates[0] = 1;
                     }
-                    return CalculateHexSum(visorStates, 0, state.VisorStates.Length, VISOR_HEX);
+                    return CalculateHexSum(visorStates, 0, visorStates.Length, VISOR_HEX);
                 }
             },
             { 6, state =>
@@ -204,7 +204,7 @@ namespace JalbeNex
                     {
                         miniStates[0] = 1;
                     }
-                    return CalculateHexSum(miniStates, 0, state.MiniStates.Length, MINI_HEX);
+                    return CalculateHexSum(miniStates, 0, miniStates.Length, MINI_HEX);
                 }
             },
             { 7, state =>
@@ -215,7 +215,7 @@ namespace JalbeNex
                     {
                         visorStates[0] = 1;
                     }
-                    return CalculateHexSum(visorStates, 0, state.VisorStates.Length, VISOR_HEX);
+                    return CalculateHexSum(visorStates, 0, visorStates.Length, VISOR_HEX);
                 }
             },
             { 8, state => GetHexSum(0, state.TrafficStates.Length, state.TrafficStates, TRAFFIC_R_HEX, false).orangeHex2 },
@@ -283,7 +283,7 @@ namespace JalbeNex
                     {
                         miniStates[0] = 1;
                     }
-                    return CalculateHexSum(miniStates, 0, state.MiniLightStates.Length, MINI_HEX);
+                    return CalculateHexSum(miniStates, 0, miniStates.Length, MINI_HEX);
                 }
             },
             { 5, state =>
@@ -294,7 +294,7 @@ namespace JalbeNex
                     {
                         visorStates[0] = 1;
                     }
-                    return CalculateHexSum(visorStates, 0, state.VisorLightStates.Length, VISOR_HEX);
+                    return CalculateHexSum(visorStates, 0, visorStates.Length, VISOR_HEX);
                 }
             },
             { 6, state => GetHexSum(0, state.TrafficStates.Length, state.TrafficStates, TRAFFIC_R_HEX, false).orangeHex2 },

@@ -110,10 +110,9 @@ public class InputState : INotifyPropertyChanged
     public event PropertyChangedEventHandler PropertyChanged;
 
     /// <summary>
-    /// Setters call this without a name, so listeners get a null property name, which WPF takes as
-    /// every property having changed.
+    /// Setters call this without a name, so the compiler passes the setter's property name.
     /// </summary>
-    protected virtual void OnPropertyChanged(string propertyName = null)
+    protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }

@@ -708,6 +708,8 @@ namespace JalbeNex
             // painted here.
             _btnOriginalBackground.Clear();
             CurrentSelectedBtn = null;
+            // The repaint below replaces a Backlight red preview, so the next Backlight paints it again.
+            _isBacklightSelected = false;
             // Every button is painted blue and enabled first. The tab's case then overrides its
             // groups, and tab 4 disables all of them.
             ResetAllButtonsEnabled();
@@ -1788,7 +1790,7 @@ namespace JalbeNex
                 iconKey.Close();
 
                 // 绑定打开程序
-                string appExePath = Assembly.GetExecutingAssembly().Location;
+                string appExePath = Environment.ProcessPath;
                 RegistryKey cmdKey = progIdKey.CreateSubKey("shell\\open\\command");
                 cmdKey.SetValue("", $"\"{appExePath}\" \"%1\"");
                 cmdKey.Close();
@@ -2019,8 +2021,9 @@ namespace JalbeNex
             RebuildBtn615OccupiedOptionsCache();
             RefreshCurrentControlData();
             // Runs after the state dictionaries are replaced. Disabled groups then turn green
-            // for buttons that now hold data, and the selection is cleared.
+            // for buttons that now hold data, and the selection is cleared, which disables the page.
             UpdateButtonStatesByTag(_currentTitleTag);
+            UpdateCurrentControlEnabledStatus();
             RefreshAllBtn615TextBlocks();
             RefreshM1M3DisabledOptions();
 
@@ -2216,6 +2219,7 @@ namespace JalbeNex
             RefreshCurrentControlData();
             // 刷新所有按钮状态
             UpdateButtonStatesByTag(_currentTitleTag);
+            UpdateCurrentControlEnabledStatus();
             // 更新界面
             RefreshAllBtn615TextBlocks();
 

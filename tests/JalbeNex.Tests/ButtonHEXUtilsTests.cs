@@ -70,6 +70,24 @@ namespace JalbeNex.Tests
         }
 
         [Fact]
+        public void NullMiniAndVisorLightArraysSendZero()
+        {
+            ButtonHEXUtils.ResetIXLATOHex();
+            var m1 = new BtnM1_M3SingleState { MiniStates = null, VisorStates = null };
+            m1.PortStates[0] = 1;
+            var input1 = new Input1_8SingleState { MiniLightStates = null, VisorLightStates = null };
+            input1.PortStates[0] = 1;
+            var inputs = new Input1_8GlobalState();
+            inputs.InputStateDict["Input 1"] = input1;
+
+            ButtonHEXUtils.SetBtnM1_M3HEX(new Dictionary<string, BtnM1_M3SingleState> { ["BtnM1"] = m1 });
+            ButtonHEXUtils.SetBtnInput1_8HEX(inputs);
+
+            Assert.Equal(new byte[] { 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, 0x00 }, Bytes(123, 8));
+            Assert.Equal(new byte[] { 0x01, 0x00, 0x00, 0x00, 0x00, 0x00 }, Bytes(172, 6));
+        }
+
+        [Fact]
         public void InputsFillTheirBlocksAndHornRingItsToneByte()
         {
             ButtonHEXUtils.ResetIXLATOHex();
