@@ -708,7 +708,10 @@ namespace JalbeNex
             // painted here.
             _btnOriginalBackground.Clear();
             CurrentSelectedBtn = null;
-            // The repaint below replaces a Backlight red preview, so the next Backlight paints it again.
+            // With no selection the page is disabled, so no edit is made that has nowhere to go.
+            UpdateCurrentControlEnabledStatus();
+            // The repaint below replaces a Backlight red preview, so the next Backlight paints it
+            // again.
             _isBacklightSelected = false;
             // Every button is painted blue and enabled first. The tab's case then overrides its
             // groups, and tab 4 disables all of them.
@@ -2023,7 +2026,6 @@ namespace JalbeNex
             // Runs after the state dictionaries are replaced. Disabled groups then turn green
             // for buttons that now hold data, and the selection is cleared, which disables the page.
             UpdateButtonStatesByTag(_currentTitleTag);
-            UpdateCurrentControlEnabledStatus();
             RefreshAllBtn615TextBlocks();
             RefreshM1M3DisabledOptions();
 
@@ -2219,7 +2221,6 @@ namespace JalbeNex
             RefreshCurrentControlData();
             // 刷新所有按钮状态
             UpdateButtonStatesByTag(_currentTitleTag);
-            UpdateCurrentControlEnabledStatus();
             // 更新界面
             RefreshAllBtn615TextBlocks();
 
