@@ -422,9 +422,9 @@ namespace JalbeNex
                     continue; // 跳过非法按钮名（如"BtnX"）
 
                 // 2. 计算当前按钮的数据块起始位置
-                int baseIndex = 8 + (seq - 6) * 11;
+                int baseIndex = Btn6StartIndex + (seq - 6) * BtnIndexCount;
                 // 3. 数据块边界检查（避免越界）
-                if (baseIndex < 0 || baseIndex + 11 > IXLATO_HEX.Length)
+                if (baseIndex < 0 || baseIndex + BtnIndexCount > IXLATO_HEX.Length)
                 {
                     continue; // 超出索引范围，跳过该按钮                    
                 }
@@ -432,11 +432,7 @@ namespace JalbeNex
                 //设置前8个元素
                 foreach (var (i, calculator) in _commonIxlatoCalculators)
                 {
-                    if (i > 7)
-                    {
-                        ;
-                    }
-                    else
+                    if (i < TimeInternalStartIndex)
                     {
                         int targetIndex = baseIndex + i;
                         IXLATO_HEX[targetIndex] = calculator(state);
@@ -641,7 +637,7 @@ namespace JalbeNex
                 
                 for (int internalIndex = 0; internalIndex < 3; internalIndex++)
                 {
-                    int index = 8 + internalIndex;
+                    int index = TimeInputInternalStartIndex + internalIndex;
                     int targetIndex = baseIndex + index;
                     // 对应索引分别为：8（秒低字节）、9（分低字节）、10（复用高4位）
                     if (internalIndex < timeBytes.Length && targetIndex < IXLATO_HEX.Length)
