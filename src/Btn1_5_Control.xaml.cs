@@ -50,7 +50,7 @@ namespace JalbeNex
             TabA_C.BorderBrush = Brushes.Red;
         }
 
-        public void setGayBorder()
+        public void setGrayBorder()
         {
             TabA_A.BorderBrush = Brushes.Gray;
             TabA_B.BorderBrush = Brushes.Gray;

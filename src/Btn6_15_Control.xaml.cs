@@ -511,7 +511,7 @@ namespace JalbeNex
 
         #endregion
         /// <summary>
-        /// This marks all seven bordered sections red. setGayBorder restores the Gray set in the
+        /// This marks all seven bordered sections red. setGrayBorder restores the Gray set in the
         /// XAML.
         /// </summary>
         public void setBorder()
@@ -524,7 +524,7 @@ namespace JalbeNex
             this.TabB_F.BorderBrush = Brushes.Red;
             this.TabB_G.BorderBrush = Brushes.Red;
         }
-        public void setGayBorder()
+        public void setGrayBorder()
         {
             this.TabB_A.BorderBrush = Brushes.Gray;
             this.TabB_B.BorderBrush = Brushes.Gray;

@@ -340,7 +340,7 @@ namespace JalbeNex
             TabC_I.BorderBrush = (Brush)Brushes.Red;
         }
 
-        public void setGayBorder()
+        public void setGrayBorder()
         {
             TabC_A.BorderBrush = (Brush)Brushes.Gray;
             TabC_B.BorderBrush = (Brush)Brushes.Gray;

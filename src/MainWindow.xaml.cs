@@ -936,18 +936,18 @@ namespace JalbeNex
                 if (ButtonConstants.BasicButtons.Contains(currentBtn.Name))
                 {
                     var ctrl = MainContentControl.Content as Btn1_5_Control;
-                    ctrl.setGayBorder();
+                    ctrl.setGrayBorder();
                 }
                 if (ButtonConstants.ManualModeButtons.Contains(currentBtn.Name))
                 {
                     var ctrl = MainContentControl.Content as BtnM1_M3_Control;
-                    ctrl.setGayBorder();
+                    ctrl.setGrayBorder();
 
                 }
                 if (ButtonConstants.ExtendedButtons.Contains(currentBtn.Name))
                 {
                     var ctrl = MainContentControl.Content as Btn6_15_Control;
-                    ctrl.setGayBorder();
+                    ctrl.setGrayBorder();
                 }
 
                 _btnOriginalBackground[currentBtn] = CreateImageBrush(currentDefaultImagePath).ImageSource;
