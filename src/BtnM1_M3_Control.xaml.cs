@@ -330,26 +330,26 @@ namespace JalbeNex
         /// </summary>
         public void setBorder()
         {
-            TabC_A.BorderBrush = (Brush)Brushes.Red;
-            TabC_B.BorderBrush = (Brush)Brushes.Red;
-            TabC_C.BorderBrush = (Brush)Brushes.Red;
-            TabC_D.BorderBrush = (Brush)Brushes.Red;
-            TabC_E.BorderBrush = (Brush)Brushes.Red;
-            TabC_F.BorderBrush = (Brush)Brushes.Red;
-            TabC_G.BorderBrush = (Brush)Brushes.Red;
-            TabC_I.BorderBrush = (Brush)Brushes.Red;
+            TabC_A.BorderBrush = Brushes.Red;
+            TabC_B.BorderBrush = Brushes.Red;
+            TabC_C.BorderBrush = Brushes.Red;
+            TabC_D.BorderBrush = Brushes.Red;
+            TabC_E.BorderBrush = Brushes.Red;
+            TabC_F.BorderBrush = Brushes.Red;
+            TabC_G.BorderBrush = Brushes.Red;
+            TabC_I.BorderBrush = Brushes.Red;
         }
 
         public void setGrayBorder()
         {
-            TabC_A.BorderBrush = (Brush)Brushes.Gray;
-            TabC_B.BorderBrush = (Brush)Brushes.Gray;
-            TabC_C.BorderBrush = (Brush)Brushes.Gray;
-            TabC_D.BorderBrush = (Brush)Brushes.Gray;
-            TabC_E.BorderBrush = (Brush)Brushes.Gray;
-            TabC_F.BorderBrush = (Brush)Brushes.Gray;
-            TabC_G.BorderBrush = (Brush)Brushes.Gray;
-            TabC_I.BorderBrush = (Brush)Brushes.Gray;
+            TabC_A.BorderBrush = Brushes.Gray;
+            TabC_B.BorderBrush = Brushes.Gray;
+            TabC_C.BorderBrush = Brushes.Gray;
+            TabC_D.BorderBrush = Brushes.Gray;
+            TabC_E.BorderBrush = Brushes.Gray;
+            TabC_F.BorderBrush = Brushes.Gray;
+            TabC_G.BorderBrush = Brushes.Gray;
+            TabC_I.BorderBrush = Brushes.Gray;
         }
 
 
