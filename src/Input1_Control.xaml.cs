@@ -473,7 +473,7 @@ namespace JalbeNex
         /// same input, then redoes visibility and the enabled states. It also shows the input name
         /// in a message box.
         /// </summary>
-        public void moni()
+        public void ReapplyCurrentInput()
         {
             if (InputListView.SelectedItem == null) return;
 

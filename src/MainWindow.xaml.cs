@@ -163,10 +163,10 @@ namespace JalbeNex
             Dispatcher.Invoke(() =>
             {
                 //连接失败，无法接收或则发送数据
-                lianjieIcon.Kind = (PackIconKind)1891;
+                connectionIcon.Kind = (PackIconKind)1891;
                 MyUsb.Foreground = Brushes.Gray;
                 MyUsb.IsEnabled = false;
-                lianjieIcon.Foreground = Brushes.Red;
+                connectionIcon.Foreground = Brushes.Red;
                 deviceStatusText.Text = $"Device Disconnected";
                 MyUsb.IsEnabled = false;
                 MyUsbTitle.IsEnabled = false;
@@ -217,8 +217,8 @@ namespace JalbeNex
                 Dispatcher.Invoke(() =>
                 {
                     //连接成功，可发送数据并亮绿灯
-                    lianjieIcon.Kind = (PackIconKind)1657;
-                    lianjieIcon.Foreground = Brushes.Green;
+                    connectionIcon.Kind = (PackIconKind)1657;
+                    connectionIcon.Foreground = Brushes.Green;
                     MyUsb.Foreground = Brushes.Black;
                     MyUsbTitle.Foreground = Brushes.Black;
                     deviceStatusText.Text = $"Connection Successful";
@@ -634,8 +634,8 @@ namespace JalbeNex
         {
             // The prefix tells the pages apart: "" comes from the Btn6-15 page and "M1" from the
             // M1-M3 page. A PortId outside the array length is dropped without error.
-            bool isM6_15 = !string.IsNullOrEmpty(CurrentSelectedBtn) && string.IsNullOrEmpty(prefix);
-            if (isM6_15 && _btn6_15AllStates.TryGetValue(CurrentSelectedBtn, out var currentState))
+            bool isBtn6_15 = !string.IsNullOrEmpty(CurrentSelectedBtn) && string.IsNullOrEmpty(prefix);
+            if (isBtn6_15 && _btn6_15AllStates.TryGetValue(CurrentSelectedBtn, out var currentState))
             {
                 int index = item.PortId;
                 switch (type)
@@ -1210,10 +1210,10 @@ namespace JalbeNex
                             // 更新UI显示断开
                             Dispatcher.Invoke(() =>
                             {
-                                lianjieIcon.Kind = (PackIconKind)1891;
+                                connectionIcon.Kind = (PackIconKind)1891;
                                 MyUsb.Foreground = Brushes.Gray;
                                 MyUsb.IsEnabled = false;
-                                lianjieIcon.Foreground = Brushes.Red;
+                                connectionIcon.Foreground = Brushes.Red;
                                 deviceStatusText.Text = $"Device Disconnected";
                                 MyUsb.IsEnabled = false;
                                 MyUsbTitle.IsEnabled = false;
