@@ -346,8 +346,6 @@ namespace JalbeNex
         }
 
 
-        #region 暂时放一天改一天控件
-
         /// <summary>
         /// This resets every box, the timer and the selected view. CheckFlashPatternStatus runs
         /// after everything is unchecked, which leaves _lastFlashPatternChecked false. The next
@@ -509,7 +507,6 @@ namespace JalbeNex
             }
         }
 
-        #endregion
         /// <summary>
         /// This marks all seven bordered sections red. setGrayBorder restores the Gray set in the
         /// XAML.

@@ -12,7 +12,7 @@ namespace JalbeNex
 {
     public partial class BtnM1_M3_Control : UserControl, ICheckableControl, INotifyPropertyChanged
     {
-        // ========== 新增：定义事件（通知父窗口） ==========
+        // ========== 定义事件（通知父窗口） ==========
         public event Action<PortCheckBoxItem> ButtonCheckChanged; // 按钮选中状态变化
         public event Action<PortCheckBoxItem> PortCheckChanged;        // PortItems 选中状态变化
         public event Action<PortCheckBoxItem> FullCheckChanged;        // FullLights 选中状态变化
@@ -274,7 +274,7 @@ namespace JalbeNex
             MiniLightsItems[miniLightNames.Length - 1].Visibility = Visibility.Collapsed;
 
 
-            // 新增：卸载时解绑事件（关键！避免内存泄漏）
+            // 卸载时解绑事件（关键！避免内存泄漏）
             this.Unloaded += BtnM1_M3_Control_Unloaded;
         }
 
@@ -305,7 +305,7 @@ namespace JalbeNex
             // 清除选中按钮队列（核心！避免残留状态导致光条自动选中）
             _selectedBtnOrderQueue.Clear();
 
-            // 新增：重置Btn1-5数据（SirenTone 和 AudioOutput）
+            // 重置Btn1-5数据（SirenTone 和 AudioOutput）
             if (MainWindow.Instance != null && MainWindow.Btn1_5DataList != null)
             {
                 // Setting SelectedAudioOutput to 0 leaves no entry equal to 1, so the control is
@@ -666,7 +666,7 @@ namespace JalbeNex
         }
 
         private bool _isSkipUpdateAssignMode = false;
-        // 新增：设置是否跳过隔离按钮的方法
+        // 设置是否跳过隔离按钮的方法
         public void SetSkipUpdateAssignMode(bool isSkip)
         {
             _isSkipUpdateAssignMode = isSkip;
@@ -776,14 +776,14 @@ namespace JalbeNex
             // UpdateAssignBtnSelectionMode return early.
             if (e.PropertyName == nameof(Btn1_5Data.SelectedAudioOutput))
             {
-                // 原有逻辑：模式变化时更新按钮选中状态
+                // 模式变化时更新按钮选中状态
                 UpdateAssignBtnSelectionMode();
-                // 新增：模式切换后同步音频选项
+                // 模式切换后同步音频选项
                 SyncSelectedBtnSirenTones();
             }
             else if (e.PropertyName == nameof(Btn1_5Data.SelectedSirenTone))
             {
-                // 新增：监听音频选项值变化，同步隔离按钮的选中状态
+                // 监听音频选项值变化，同步隔离按钮的选中状态
                 int btnPortId = changedData.BtnId - 1;
                 var selectControlItem = SetButtonItems.FirstOrDefault(item => item.PortId == btnPortId);
                 if (selectControlItem != null && selectControlItem.IsChecked == true)

@@ -30,9 +30,9 @@ namespace JalbeNex
         private int _selectedSirenIndex;
         private List<UIElement> _controlsToHide;
 
-        // ✅ 核心：选项清单（对外暴露，供MainWindow获取当前选中的设置）
+        // 核心：选项清单（对外暴露，供MainWindow获取当前选中的设置）
         public string CurrentSelectedInput => _currentSelectedInput;
-        // ✅ 核心：状态字典（每个选项的独立状态存储）
+        // 核心：状态字典（每个选项的独立状态存储）
         public Dictionary<string, Input1_8SingleState> _inputStateDict = new Dictionary<string, Input1_8SingleState>();
         /// <summary>
         /// Whether any Flash Pattern item was checked at the previous check; this drives the edge
@@ -55,7 +55,7 @@ namespace JalbeNex
             // IsLoaded is still false while the constructor runs, so this call returns at once.
             CheckFlashPatternAndUpdateButtonType();
 
-            // ✅ 直接在窗口卸载事件里保存（核心）
+            // 直接在窗口卸载事件里保存（核心）
             Unloaded += (s, e) =>
             {
                 // Unloaded fires whenever the control leaves the visual tree, so the current
@@ -94,7 +94,7 @@ namespace JalbeNex
             CheckRadioRebroadcastAndUpdateAudioOutput();
         }
 
-        // ✅ 初始化基础数据（选项、Siren列表）
+        // 初始化基础数据（选项、Siren列表）
         private void InitBaseData()
         {
             // 选项清单（需求示例）
@@ -129,7 +129,7 @@ namespace JalbeNex
             borderButtonType.IsEnabled = false;
         }
 
-        // ✅ 新增：属性变更通知（INotifyPropertyChanged实现）
+        // 属性变更通知（INotifyPropertyChanged实现）
         public event PropertyChangedEventHandler PropertyChanged;
 
         // 触发属性变更通知
@@ -138,7 +138,7 @@ namespace JalbeNex
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        // ✅ 初始化所有选项的状态字典（默认为空状态）
+        // 初始化所有选项的状态字典（默认为空状态）
         private void InitInputStates()
         {
             // Every input starts with its own fresh state object, so no two inputs share settings.
@@ -147,7 +147,7 @@ namespace JalbeNex
                 _inputStateDict[input] = new Input1_8SingleState();
             }
         }
-        // ✅ 建立双向绑定）
+        // 建立双向绑定
         private void InitCheckBoxCollections()
         {
             PortItems = new ObservableCollection<PortCheckBoxItem>();
@@ -157,7 +157,7 @@ namespace JalbeNex
             TrafficLightsItems = new ObservableCollection<PortCheckBoxItem>();
 
 
-            // ✅ 1. 监听集合变化（添加/删除项）
+            // 监听集合变化（添加/删除项）
             PortItems.CollectionChanged += PortItems_CollectionChanged;
             // Handlers are attached before the loops below add items, so each added item gets its
             // IsChecked listener through NewItems.
@@ -212,7 +212,7 @@ namespace JalbeNex
             TrafficLightsItems[trafficNames.Length - 1].Visibility = Visibility.Collapsed;
             MiniLightsItems[miniLightNames.Length - 1].Visibility = Visibility.Collapsed;
         }
-        // ✅ 步骤2：监听集合变化（添加/删除项时绑定/解绑IsChecked监听）
+        // 监听集合变化（添加/删除项时绑定/解绑IsChecked监听）
         private void PortItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)
@@ -361,13 +361,13 @@ namespace JalbeNex
             }
         }
 
-        // ✅ 选项切换事件（保存旧选项 → 加载新选项状态）
+        // 选项切换事件（保存旧选项 → 加载新选项状态）
         private void InputListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Clearing the selection leaves the current input and the screen unchanged.
             if (InputListView.SelectedItem == null) return;
 
-            // 新增触发事件
+            // 触发事件
             string selectedInput = InputListView.SelectedItem.ToString();
             // Raised before the save and load, so subscribers still see the previous input's
             // values on screen.
@@ -392,7 +392,7 @@ namespace JalbeNex
                 CheckRadioRebroadcastAndUpdateAudioOutput();
             }
 
-            // ✅ 切换时控制Siren区域显示/隐藏
+            // 切换时控制Siren区域显示/隐藏
             bool showSiren = _currentSelectedInput == "Horn Ring";
             // Only the exact "Horn Ring" name shows the siren area; it then replaces the seven
             // setting areas, and every other input hides it.
@@ -477,7 +477,7 @@ namespace JalbeNex
         {
             if (InputListView.SelectedItem == null) return;
 
-            // 新增触发事件
+            // 触发事件
             string selectedInput = _currentSelectedInput;
             SelectedInputChanged?.Invoke(selectedInput);
 
@@ -498,7 +498,7 @@ namespace JalbeNex
                 CheckRadioRebroadcastAndUpdateAudioOutput();
             }
 
-            // ✅ 切换时控制Siren区域显示/隐藏
+            // 切换时控制Siren区域显示/隐藏
             bool showSiren = _currentSelectedInput == "Horn Ring";
             HideSiren.Visibility = showSiren ? Visibility.Visible : Visibility.Collapsed;
 
@@ -576,7 +576,7 @@ namespace JalbeNex
 
         }
 
-        // ✅ 保存单个选项的状态
+        // 保存单个选项的状态
         public void SaveInputState(string inputName)
         {
             // Each state array is indexed by item position, so it must be at least as long as its
@@ -607,7 +607,7 @@ namespace JalbeNex
             state.SelectedSirenIndex = SelectedSirenIndex;
         }
 
-        // ✅ 加载单个选项的状态
+        // 加载单个选项的状态
         public void LoadInputState(string inputName)
         {
             // A stored value of exactly 1 checks the box and any other value unchecks it. Each
@@ -849,7 +849,7 @@ namespace JalbeNex
             }
         }
 
-        // ========== 新增：文本框输入过滤（仅允许数字，自动移除非数字字符） ==========
+        // ========== 文本框输入过滤（仅允许数字，自动移除非数字字符） ==========
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox textBox = sender as TextBox;

@@ -1231,7 +1231,6 @@ namespace JalbeNex
 
                         UpdateSerialStatus($"定时发送成功：" + $"{hr} | 数据：" +
                             BitConverter.ToString(_autoSendData).Replace("-", " "));
-                        hr = null; // 释放变量
                     }
                     else
                     {
@@ -1677,7 +1676,7 @@ namespace JalbeNex
                 state.VisorStates.All(x => x == 0) &&
                 state.TrafficStates.All(x => x == 0);
 
-            // 第二步：新增判断（选中下拉框 + 秒数框）
+            // 第二步：判断（选中下拉框 + 秒数框）
             bool isTimerStateInitial =
                 state.SelectedButtonType == 0 &&
                 state.TimerMinutes == 0 && state.MyTimerSeconds == 0;
