@@ -441,8 +441,8 @@ namespace JalbeNex
                 }
 
                 // 插入计时器数据（第8、9、10位）
-                byte[] timeBytes = creatInputHEX(state.TimerSeconds.ToString(), state.TimerMinutes.ToString());
-                // Bytes follow the creatInputHEX order: seconds low byte, minutes low byte, then
+                byte[] timeBytes = createTimerHEX(state.TimerSeconds.ToString(), state.TimerMinutes.ToString());
+                // Bytes follow the createTimerHEX order: seconds low byte, minutes low byte, then
                 // both high nibbles.
                 for (int j = 0; j < 3; j++)
                 {
@@ -578,7 +578,7 @@ namespace JalbeNex
                     int targetIndex = baseIndex + i;
                     IXLATO_HEX[targetIndex] = calculator(state);
                 }
-                byte[] timeBytes = creatInputHEX(state.MyTimerSeconds.ToString(), state.TimerMinutes.ToString());
+                byte[] timeBytes = createTimerHEX(state.MyTimerSeconds.ToString(), state.TimerMinutes.ToString());
                 // 插入计时器（10~12）
                 for (int j = 0; j < 3; j++)
                 {
@@ -633,7 +633,7 @@ namespace JalbeNex
                     IXLATO_HEX[targetIndex] = calculator(state);
                 }
 
-                byte[] timeBytes = creatInputHEX(state.TimerSeconds.ToString(), state.TimerMinutes.ToString());
+                byte[] timeBytes = createTimerHEX(state.TimerSeconds.ToString(), state.TimerMinutes.ToString());
                 
                 for (int internalIndex = 0; internalIndex < 3; internalIndex++)
                 {
@@ -651,32 +651,32 @@ namespace JalbeNex
         /// <summary>
         /// 分钟秒针
         /// </summary>
-        public static byte[] creatInputHEX(string second, string minuts)
+        public static byte[] createTimerHEX(string second, string minute)
         {            
             // Each value keeps 12 bits: its low byte plus the low nibble of its high byte, which
             // covers 0..4095.
             int seconds = int.Parse(second);                     // 主窗口传入的秒
-            int minutes = int.Parse(minuts);                     // 主窗口传入的分
+            int minutes = int.Parse(minute);                     // 主窗口传入的分
 
             string timeSec = seconds.ToString("x4");         // "0000"
             string timeMin = minutes.ToString("x4");         // "0000"
 
-            string input8Index = timeSec.Substring(2, 2);    // "00"
-            string input10Index = timeMin.Substring(2, 2);   // "00"
+            string secLowHex = timeSec.Substring(2, 2);    // "00"
+            string minLowHex = timeMin.Substring(2, 2);    // "00"
 
             int minHighInt = Convert.ToInt32(timeMin.Substring(0, 2), 16);  // minutes的高2位
             int secHighInt = Convert.ToInt32(timeSec.Substring(0, 2), 16);    // seconds的高2位
 
             // Minutes' high nibble goes to the upper 4 bits and seconds' to the lower 4. For 300 s
             // and 2 min ("012c", "0002") this gives 0x01.
-            byte input9Combined = (byte)(((minHighInt & 0x0F) << 4) | (secHighInt & 0x0F));
+            byte highNibbles = (byte)(((minHighInt & 0x0F) << 4) | (secHighInt & 0x0F));
 
             // Order is seconds low, minutes low, combined. For 300 s and 2 min that is 0x2C, 0x02,
             // 0x01.
             byte[] resultbytes = {
-            (byte)Convert.ToInt32(input8Index, 16),
-            (byte)Convert.ToInt32(input10Index, 16),
-            input9Combined,
+            (byte)Convert.ToInt32(secLowHex, 16),
+            (byte)Convert.ToInt32(minLowHex, 16),
+            highNibbles,
         };
             return resultbytes;
         }
